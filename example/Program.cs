@@ -1,0 +1,12 @@
+using System;
+using System.IO;
+using EliteLevels.Example;
+
+// The host: starts the plugin and the world, then hands each line typed on standard input to the
+// game's console and prints what the console shows.
+GameHost.Start(Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config"));
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    foreach (string shown in GameHost.RunCommand(line)) Console.WriteLine(shown);
+}
