@@ -51,6 +51,14 @@ namespace EliteLevels.Tests
             return c;
         }
 
+        /// <summary>Destroys every creature but the local player, so each test starts in an empty world.</summary>
+        internal static void ClearCreatures()
+        {
+            Start();
+            foreach (Character c in Character.GetAllCharacters().Where(c => c != Player).ToList())
+                UnityEngine.Object.Destroy(c.gameObject);
+        }
+
         /// <summary>Sets a setting for the length of a using block.</summary>
         internal static IDisposable Set<T>(ConfigEntry<T> entry, T value)
         {
