@@ -634,7 +634,10 @@ public class SpawnAbility : MonoBehaviour
     }
 }
 
-/// <summary>The health bars over creatures near the player: one bar per creature, with its name and level markers.</summary>
+/// <summary>
+/// The health bars over creatures: a bar per living creature once it has come near the player,
+/// with its name and level markers; the bar is switched off while the creature is out of range.
+/// </summary>
 public class EnemyHud : MonoBehaviour
 {
     private class HudData
@@ -657,17 +660,18 @@ public class EnemyHud : MonoBehaviour
     {
         foreach (Character c in Character.GetAllCharacters())
         {
-            if (!c.IsPlayer() && !m_huds.ContainsKey(c) && Shows(player, c)) m_huds[c] = CreateHud(c);
+            if (!c.IsPlayer() && !m_huds.ContainsKey(c) && InRange(player, c)) m_huds[c] = CreateHud(c);
         }
         foreach (HudData hud in m_huds.Values.ToList())
         {
             Character c = hud.m_character;
-            if (!Shows(player, c))
+            if (!c || c.IsDead())
             {
                 Object.Destroy(hud.m_gui);
                 m_huds.Remove(c);
                 continue;
             }
+            hud.m_gui.SetActive(InRange(player, c));
             hud.m_gui.transform.position = c.transform.position + Vector3.up * 2f;
             hud.m_name.text = c.m_name;
             hud.m_level2.gameObject.SetActive(c.GetLevel() == 2);
@@ -675,8 +679,8 @@ public class EnemyHud : MonoBehaviour
         }
     }
 
-    private bool Shows(Player player, Character c) =>
-        player && c && !c.IsDead() && Vector3.Distance(player.transform.position, c.transform.position) <= m_maxShowDistance;
+    private bool InRange(Player player, Character c) =>
+        player && !c.IsDead() && Vector3.Distance(player.transform.position, c.transform.position) <= m_maxShowDistance;
 
     private HudData CreateHud(Character c)
     {

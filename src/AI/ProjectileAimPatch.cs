@@ -114,8 +114,13 @@ namespace EliteLevels.AI
                 }
 
                 // Under 1 cm horizontally there is no usable direction, and the flight-time
-                // division would blow up. Gravity is already scaled at this point.
-                if (horizontalDist < 0.01f) return;
+                // division would blow up, so aiming is given up and only the speed is scaled, to
+                // match the gravity scaled above.
+                if (horizontalDist < 0.01f)
+                {
+                    velocity = velocity * speedMultiplier;
+                    return;
+                }
 
                 horizontalToTarget.Normalize();
 

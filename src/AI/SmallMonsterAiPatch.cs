@@ -84,6 +84,7 @@ namespace EliteLevels.AI
                 try
                 {
                     Character c = __instance.GetComponent<Character>();
+                    GreydwarfRanges.ApplyIfGreydwarf(c, __instance);
                     SmallGroupRuntime group = SmallMonsterGroups.FindGroupFor(c);
                     if (group == null) return;
 
@@ -116,7 +117,6 @@ namespace EliteLevels.AI
                     // Recorded for every grouped creature, even without a circling override, so
                     // the delayed check can mark it done.
                     s_awakeTime[c] = Time.time;
-                    GreydwarfRanges.ApplyIfGreydwarf(c, __instance);
                 }
                 catch (Exception ex)
                 {
