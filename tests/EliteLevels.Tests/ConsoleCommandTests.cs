@@ -23,26 +23,6 @@ namespace EliteLevels.Tests
             return frost.gameObject;
         });
 
-        private static T Elite<T>(string prefab, Vector3 pos, int stars, MutationType mutation) where T : Character
-        {
-            GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
-            var c = go.GetComponent<T>();
-            ZDO zdo = go.GetComponent<ZNetView>().GetZDO();
-            EliteZdo.SetStars(zdo, stars);
-            EliteZdo.SetMutation(zdo, (int)mutation);
-            c.SetLevel(stars + 1);
-            return c;
-        }
-
-        /// <summary>Turns the game's cheat switch to the wanted state and puts it back afterwards.</summary>
-        private static IDisposable DevCommands(bool on)
-        {
-            bool now = TestHost.Run("devcommands").Single() == "Dev commands: True";
-            bool original = !now;
-            if (now != on) Assert.Equal("Dev commands: " + on, TestHost.Run("devcommands").Single());
-            return new Undo(() => { if (on != original) TestHost.Run("devcommands"); });
-        }
-
         private static List<Character> Creatures() => Character.GetAllCharacters().Where(c => !c.IsPlayer()).ToList();
 
         [Fact]
@@ -99,7 +79,7 @@ namespace EliteLevels.Tests
         {
             TestHost.ClearCreatures();
             Player player = Player.m_localPlayer;
-            using (DevCommands(true))
+            using (TestHost.Cheats(true))
             {
                 try
                 {
@@ -118,8 +98,8 @@ namespace EliteLevels.Tests
         public void MutationReportsTheNearestCreaturesStarsMutationMultipliersAndGroup()
         {
             TestHost.ClearCreatures();
-            Elite<Character>("Boar", new Vector3(0f, 0f, 8f), 0, MutationType.None);
-            Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Berserk);
+            TestHost.Elite<Character>("Boar", new Vector3(0f, 0f, 8f), 0, MutationType.None);
+            TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Berserk);
 
             Assert.Equal(new[]
             {
@@ -135,10 +115,10 @@ namespace EliteLevels.Tests
             TestHost.ClearCreatures();
             Assert.Equal(new[] { "[elitelevels_mutation] 주변에 몬스터가 없음." }, TestHost.Run("elitelevels_mutation"));
 
-            Elite<Character>("Eikthyr", new Vector3(0f, 0f, 6f), 0, MutationType.None);
+            TestHost.Elite<Character>("Eikthyr", new Vector3(0f, 0f, 6f), 0, MutationType.None);
             Assert.EndsWith("공격패턴그룹=없음", TestHost.Run("elitelevels_mutation")[2]);
 
-            Elite<Humanoid>("Troll", new Vector3(0f, 0f, 5f), 1, MutationType.None);
+            TestHost.Elite<Humanoid>("Troll", new Vector3(0f, 0f, 5f), 1, MutationType.None);
             Assert.EndsWith("공격패턴그룹=대형/Troll", TestHost.Run("elitelevels_mutation")[2]);
         }
 
@@ -150,11 +130,11 @@ namespace EliteLevels.Tests
             try
             {
                 TestHost.Player.transform.forward = new Vector3(1f, 0f, 0f);
-                using (DevCommands(false))
+                using (TestHost.Cheats(false))
                     Assert.Equal(new[] { "'elitelevels_spawn' is a cheat command: type 'devcommands' first." }, TestHost.Run("elitelevels_spawn Troll 3 golden"));
                 Assert.Empty(Creatures());
 
-                using (DevCommands(true))
+                using (TestHost.Cheats(true))
                     Assert.Equal(new[] { "[EliteLevels] 소환 완료 — Troll, 별=3, 변이=Golden" }, TestHost.Run("elitelevels_spawn Troll 3 golden"));
             }
             finally { TestHost.Player.transform.forward = facing; }
@@ -173,7 +153,7 @@ namespace EliteLevels.Tests
         public void SpawnDefaultsToOneStarClampsNegativeStarsAndReadsMutationNamesInEitherLanguage()
         {
             TestHost.ClearCreatures();
-            using (DevCommands(true))
+            using (TestHost.Cheats(true))
             {
                 Assert.Equal("[EliteLevels] 소환 완료 — Boar, 별=1, 변이=None", TestHost.Run("elitelevels_spawn Boar").Single());
                 Assert.Equal("[EliteLevels] 소환 완료 — Boar, 별=0, 변이=Armored", TestHost.Run("elitelevels_spawn Boar -2 장갑").Single());
@@ -187,7 +167,7 @@ namespace EliteLevels.Tests
         public void SpawnExplainsAMissingPrefabArgumentAnUnknownPrefabOrMutationAndAPrefabThatIsNoCreature()
         {
             TestHost.ClearCreatures();
-            using (DevCommands(true))
+            using (TestHost.Cheats(true))
             {
                 Assert.Equal(new[] { "[elitelevels_spawn] 사용법: elitelevels_spawn <프리팹> [별] [변이]" }, TestHost.Run("elitelevels_spawn"));
                 Assert.Equal(new[] { "[elitelevels_spawn] 프리팹을 찾을 수 없음: 'Nope'" }, TestHost.Run("elitelevels_spawn Nope"));
@@ -202,7 +182,7 @@ namespace EliteLevels.Tests
         public void AttacksListsTheNearestCreaturesInventoryThenUnarmedWeaponWithTheirBuckets()
         {
             TestHost.ClearCreatures();
-            Elite<Humanoid>("Troll", new Vector3(0f, 0f, 5f), 1, MutationType.None);
+            TestHost.Elite<Humanoid>("Troll", new Vector3(0f, 0f, 5f), 1, MutationType.None);
 
             Assert.Equal(new[]
             {
@@ -232,7 +212,7 @@ namespace EliteLevels.Tests
                 "  아이템=frost_throw 애니메이션=throw 타입=Projectile 간격=4s 사거리=30/8 매칭=Throw(발사체버킷)",
             }, TestHost.Run("elitelevels_attacks"));
 
-            Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 2f), 1, MutationType.None);
+            TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 2f), 1, MutationType.None);
             var small = TestHost.Run("elitelevels_attacks");
             Assert.Equal("[elitelevels_attacks] 대상=Greydwarf 그룹=소형/Greydwarf", small[0]);
             Assert.Equal(new[] { "매칭=매칭안됨", "매칭=매칭안됨" }, small.Skip(1).Select(l => l.Substring(l.LastIndexOf(' ') + 1)));
@@ -247,15 +227,9 @@ namespace EliteLevels.Tests
             Assert.Equal(new[] { none }, TestHost.Run("elitelevels_attacks Boar"));
             Assert.Equal(new[] { "[elitelevels_attacks] 프리팹을 찾을 수 없음: 'Nope' (해석된 이름: 'Nope')" }, TestHost.Run("elitelevels_attacks Nope"));
 
-            Elite<Character>("Boar", new Vector3(0f, 0f, 3f), 1, MutationType.None);
+            TestHost.Elite<Character>("Boar", new Vector3(0f, 0f, 3f), 1, MutationType.None);
             Assert.Equal(new[] { none }, TestHost.Run("elitelevels_attacks"));
         }
 
-        private sealed class Undo : IDisposable
-        {
-            private readonly Action _undo;
-            internal Undo(Action undo) => _undo = undo;
-            public void Dispose() => _undo();
-        }
     }
 }

@@ -16,17 +16,6 @@ namespace EliteLevels.Tests
     {
         private static readonly Type s_hudData = AccessTools.Inner(typeof(EnemyHud), "HudData");
 
-        private static T Elite<T>(string prefab, Vector3 pos, int stars, MutationType mutation) where T : Character
-        {
-            GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
-            ZDO zdo = go.GetComponent<ZNetView>().GetZDO();
-            EliteZdo.SetStars(zdo, stars);
-            EliteZdo.SetMutation(zdo, (int)mutation);
-            var c = go.GetComponent<T>();
-            c.SetLevel(stars + 1);
-            return c;
-        }
-
         private static void UpdateHuds() => EnemyHud.instance.UpdateHuds(TestHost.Player, 0.1f);
 
         private static T Bar<T>(Character c, string field)
@@ -43,8 +32,8 @@ namespace EliteLevels.Tests
         public void StarredBarsShowTierColouredStarsAndHideTheGamesLevelMarkers()
         {
             TestHost.ClearCreatures();
-            var armored = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Armored);
-            var troll = Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 7, MutationType.None);
+            var armored = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Armored);
+            var troll = TestHost.Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 7, MutationType.None);
 
             UpdateHuds();
 
@@ -60,9 +49,9 @@ namespace EliteLevels.Tests
             TestHost.ClearCreatures();
             using (TestHost.Set(EliteLevelsConfig.ColorTier3, "#123456"))
             {
-                var three = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 3, MutationType.None);
-                var five = Elite<Humanoid>("Greyling", new Vector3(2f, 0f, 4f), 5, MutationType.None);
-                var six = Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 6, MutationType.None);
+                var three = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 3, MutationType.None);
+                var five = TestHost.Elite<Humanoid>("Greyling", new Vector3(2f, 0f, 4f), 5, MutationType.None);
+                var six = TestHost.Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 6, MutationType.None);
 
                 UpdateHuds();
 
@@ -76,15 +65,15 @@ namespace EliteLevels.Tests
         public void NoStarsForZeroStarsIneligibleCreaturesOrInactiveBars()
         {
             TestHost.ClearCreatures();
-            var plain = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 0, MutationType.None);
-            var boss = Elite<Character>("Eikthyr", new Vector3(2f, 0f, 4f), 2, MutationType.None);
-            var hidden = Elite<Humanoid>("Greyling", new Vector3(4f, 0f, 4f), 1, MutationType.None);
+            var plain = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 0, MutationType.None);
+            var boss = TestHost.Elite<Character>("Eikthyr", new Vector3(2f, 0f, 4f), 2, MutationType.None);
+            var hidden = TestHost.Elite<Humanoid>("Greyling", new Vector3(4f, 0f, 4f), 1, MutationType.None);
             UpdateHuds();
             hidden.transform.position = new Vector3(0f, 0f, 100f);
 
             using (TestHost.Set(EliteLevelsConfig.ExcludedPrefabs, "Boar"))
             {
-                var excluded = Elite<Character>("Boar", new Vector3(6f, 0f, 4f), 2, MutationType.None);
+                var excluded = TestHost.Elite<Character>("Boar", new Vector3(6f, 0f, 4f), 2, MutationType.None);
                 UpdateHuds();
 
                 Assert.Equal("Greydwarf", Name(plain));
@@ -105,7 +94,7 @@ namespace EliteLevels.Tests
         public void AMutatedEliteGetsOneReusedTintedIconLeftOfItsName()
         {
             TestHost.ClearCreatures();
-            var c = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Armored);
+            var c = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 2, MutationType.Armored);
 
             UpdateHuds();
 
@@ -138,7 +127,7 @@ namespace EliteLevels.Tests
         public void IconSizeAndGapFollowTheGlyphHeightAndTheirSettings()
         {
             TestHost.ClearCreatures();
-            var c = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 1, MutationType.Undying);
+            var c = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 1, MutationType.Undying);
             UpdateHuds();
             var name = Bar<TextMeshProUGUI>(c, "m_name");
             name.fontSize = 20f;
@@ -158,11 +147,11 @@ namespace EliteLevels.Tests
         public void IconsTakeTheirCategoryColourAndUnmutatedElitesGetNone()
         {
             TestHost.ClearCreatures();
-            var berserk = Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 1, MutationType.Berserk);
-            var swift = Elite<Humanoid>("Greyling", new Vector3(2f, 0f, 4f), 1, MutationType.Swift);
-            var golden = Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 1, MutationType.Golden);
-            var regen = Elite<Character>("Boar", new Vector3(6f, 0f, 4f), 1, MutationType.Regeneration);
-            var none = Elite<Humanoid>("Greydwarf", new Vector3(8f, 0f, 4f), 2, MutationType.None);
+            var berserk = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(0f, 0f, 4f), 1, MutationType.Berserk);
+            var swift = TestHost.Elite<Humanoid>("Greyling", new Vector3(2f, 0f, 4f), 1, MutationType.Swift);
+            var golden = TestHost.Elite<Humanoid>("Troll", new Vector3(4f, 0f, 4f), 1, MutationType.Golden);
+            var regen = TestHost.Elite<Character>("Boar", new Vector3(6f, 0f, 4f), 1, MutationType.Regeneration);
+            var none = TestHost.Elite<Humanoid>("Greydwarf", new Vector3(8f, 0f, 4f), 2, MutationType.None);
 
             using (TestHost.Set(EliteLevelsConfig.ColorDefensive, "not a colour"))
                 UpdateHuds();
@@ -178,7 +167,7 @@ namespace EliteLevels.Tests
         public void AnIconThatCannotBeLoadedBecomesAColouredNameLabel()
         {
             TestHost.ClearCreatures();
-            var c = Elite<Humanoid>("Greyling", new Vector3(0f, 0f, 4f), 1, MutationType.Smash);
+            var c = TestHost.Elite<Humanoid>("Greyling", new Vector3(0f, 0f, 4f), 1, MutationType.Smash);
             UpdateHuds();
             Image icon = Assert.Single(Icons(c));
 
@@ -198,7 +187,7 @@ namespace EliteLevels.Tests
         public void TheBarOfACreatureHiddenByStealthIsSwitchedOff()
         {
             TestHost.ClearCreatures();
-            var c = Elite<Character>("Boar", new Vector3(0f, 0f, 10f), 1, MutationType.Stealth);
+            var c = TestHost.Elite<Character>("Boar", new Vector3(0f, 0f, 10f), 1, MutationType.Stealth);
             UpdateHuds();
             var gui = Bar<GameObject>(c, "m_gui");
             Assert.True(gui.activeSelf);

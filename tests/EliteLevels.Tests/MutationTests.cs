@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using EliteLevels.Config;
 using EliteLevels.Mutations;
@@ -12,23 +13,14 @@ namespace EliteLevels.Tests
 {
     public class MutationTests
     {
-        private static T Mutant<T>(string prefab, int stars, MutationType mutation, float x = 20f) where T : Character
-        {
-            GameObject go = Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), new Vector3(x, 0f, 0f), Quaternion.identity);
-            ZDO zdo = go.GetComponent<ZNetView>().GetZDO();
-            EliteZdo.SetStars(zdo, stars);
-            EliteZdo.SetMutation(zdo, (int)mutation);
-            var c = go.GetComponent<T>();
-            c.SetLevel(stars + 1);
-            return c;
-        }
+        private static T Mutant<T>(string prefab, int stars, MutationType mutation, float x = 20f) where T : Character =>
+            TestHost.Elite<T>(prefab, new Vector3(x, 0f, 0f), stars, mutation);
 
         private static Character SpawnByCommand(string prefab, int stars, string mutation)
         {
-            bool wasOff = TestHost.Run("devcommands").Contains("Dev commands: True");
-            if (!wasOff) TestHost.Run("devcommands");
-            var reply = TestHost.Run($"elitelevels_spawn {prefab} {stars} {mutation}");
-            if (wasOff) TestHost.Run("devcommands");
+            List<string> reply;
+            using (TestHost.Cheats(true))
+                reply = TestHost.Run($"elitelevels_spawn {prefab} {stars} {mutation}");
             Assert.Contains(reply, l => l.Contains("소환 완료"));
             return Character.GetAllCharacters().Last();
         }

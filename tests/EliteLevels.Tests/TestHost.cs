@@ -34,6 +34,7 @@ namespace EliteLevels.Tests
             s_started = true;
             System.Console.SetOut(s_log);
             Chainloader.PluginInfos[ConflictingGuid] = new PluginInfo { Metadata = new BepInPlugin(ConflictingGuid, "CLLC", "1.0") };
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(ConfigFolder, true);
             GameHost.Start(ConfigFolder);
         }
 
@@ -57,6 +58,28 @@ namespace EliteLevels.Tests
             Start();
             foreach (Character c in Character.GetAllCharacters().Where(c => c != Player).ToList())
                 UnityEngine.Object.Destroy(c.gameObject);
+        }
+
+        /// <summary>Creates a creature with these stars and mutation in its ZDO and its level to match, as elitelevels_spawn does.</summary>
+        internal static T Elite<T>(string prefab, Vector3 position, int stars, EliteLevels.Mutations.MutationType mutation) where T : Character
+        {
+            Start();
+            GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), position, Quaternion.identity);
+            ZDO zdo = go.GetComponent<ZNetView>().GetZDO();
+            EliteLevels.Shared.EliteZdo.SetStars(zdo, stars);
+            EliteLevels.Shared.EliteZdo.SetMutation(zdo, (int)mutation);
+            var c = go.GetComponent<T>();
+            c.SetLevel(stars + 1);
+            return c;
+        }
+
+        /// <summary>Turns the game's cheat commands on or off with its devcommands switch, and back afterwards.</summary>
+        internal static IDisposable Cheats(bool on)
+        {
+            bool now = Run("devcommands").Single() == "Dev commands: True";
+            bool original = !now;
+            if (now != on) Assert.Equal("Dev commands: " + on, Run("devcommands").Single());
+            return new Restore(() => { if (on != original) Run("devcommands"); });
         }
 
         /// <summary>Sets a setting for the length of a using block.</summary>
