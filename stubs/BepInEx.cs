@@ -65,7 +65,7 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { Error, Warning, Info, Debug }
+    public enum LogLevel { Error, Warning, Info }
 
     /// <summary>Writes each line to standard output as "[Level:Source] text".</summary>
     public class ManualLogSource
@@ -78,7 +78,6 @@ namespace BepInEx.Logging
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
 }
 

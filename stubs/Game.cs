@@ -59,7 +59,6 @@ public class ZDO
     }
 
     public bool IsOwner() => ZNet.instance != null && m_owner == ZNet.instance.GetUID();
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public string GetPrefab() => m_prefab;
     public Vector3 GetPosition() => m_position;
@@ -712,21 +711,16 @@ public class Terminal : MonoBehaviour
     public class ConsoleEventArgs
     {
         public string[] Args;
-        public string FullLine;
         public Terminal Context;
     }
 
     public class ConsoleCommand
     {
-        public string Command;
-        public string Description;
         public bool IsCheat;
         private readonly ConsoleEvent m_action;
 
         public ConsoleCommand(string command, string description, ConsoleEvent action, bool isCheat = false)
         {
-            Command = command;
-            Description = description;
             IsCheat = isCheat;
             m_action = action;
             commands[command.ToLowerInvariant()] = this;
@@ -770,7 +764,7 @@ public class Terminal : MonoBehaviour
             AddString($"'{args[0]}' is a cheat command: type 'devcommands' first.");
             return;
         }
-        command.RunAction(new ConsoleEventArgs { Args = args, FullLine = text, Context = this });
+        command.RunAction(new ConsoleEventArgs { Args = args, Context = this });
     }
 
     public void AddString(string text) => m_chatBuffer.Add(text);

@@ -91,7 +91,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public T GetComponent<T>() => (T)(object)_components.FirstOrDefault(c => c is T && c);
-        public Component GetComponent(Type type) => _components.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
         public Component GetComponent(string type) => _components.FirstOrDefault(c => c.GetType().Name == type && c);
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
@@ -216,10 +215,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Behaviour : Component { }
 
     public class MonoBehaviour : Behaviour { }
 
@@ -233,7 +229,6 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         internal IReadOnlyList<Transform> Children => _children;
-        public int childCount => _children.Count;
 
         public Vector3 forward { get => _forward; set => _forward = value.normalized; }
 
@@ -252,8 +247,6 @@ namespace UnityEngine
             Vector3 s = lossyScale, d = p - position;
             return new Vector3(d.x / s.x, d.y / s.y, d.z / s.z);
         }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -308,7 +301,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 forward => new Vector3(0f, 0f, 1f);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized
