@@ -496,10 +496,10 @@ namespace EliteLevels.Tests
         private static IDisposable GlobalKeys(params string[] keys)
         {
             foreach (string k in keys) ZoneSystem.instance.SetGlobalKey(k);
-            return new Undo(() => { foreach (string k in keys) ZoneSystem.instance.RemoveGlobalKey(k); });
+            return new TestHost.Restore(() => { foreach (string k in keys) ZoneSystem.instance.RemoveGlobalKey(k); });
         }
 
-        private static IDisposable All(params IDisposable[] parts) => new Undo(() => { foreach (var d in parts.Reverse()) d.Dispose(); });
+        private static IDisposable All(params IDisposable[] parts) => new TestHost.Restore(() => { foreach (var d in parts.Reverse()) d.Dispose(); });
 
         private static Humanoid Gd(Vector3 pos, int level = 1) => TestHost.Spawn<Humanoid>("Greydwarf", pos, level);
 
@@ -576,13 +576,6 @@ namespace EliteLevels.Tests
                 Assert.Equal(leather, drops.Single(kv => kv.Key.name == "LeatherScraps").Value);
                 Assert.All(drops.Where(kv => kv.Key.name == "TrophyBoar"), kv => Assert.Equal(1, kv.Value));
             }
-        }
-
-        private sealed class Undo : IDisposable
-        {
-            private readonly Action _undo;
-            internal Undo(Action undo) => _undo = undo;
-            public void Dispose() => _undo();
         }
     }
 }

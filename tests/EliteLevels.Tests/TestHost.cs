@@ -96,7 +96,7 @@ namespace EliteLevels.Tests
             return GameHost.RunCommand(line);
         }
 
-        private sealed class Restore : IDisposable
+        internal sealed class Restore : IDisposable
         {
             private readonly Action _undo;
             internal Restore(Action undo) => _undo = undo;
