@@ -312,6 +312,22 @@ namespace EliteLevels.Tests
         }
 
         [Fact]
+        public void GoldenFleeBonusRaisesEachCreaturesOwnStarSpeedOnEverySetLevel()
+        {
+            TestHost.ClearCreatures();
+            using (TestHost.Set(EliteLevelsConfig.GoldenFleeSpeedBonusPercent, 50f))
+            {
+                var three = Mutant<Humanoid>("Troll", 3, MutationType.Golden);
+                var one = Mutant<Humanoid>("Troll", 1, MutationType.Golden);
+                Assert.Equal(1.09f * 1.5f, three.m_walkSpeed, 3);
+                Assert.Equal(1.03f * 1.5f, one.m_walkSpeed, 3);
+                one.SetLevel(2);
+                Assert.Equal(1.03f * 1.5f, one.m_walkSpeed, 3);
+                Assert.Equal(2f * 1.03f * 1.5f, one.m_runSpeed, 3);
+            }
+        }
+
+        [Fact]
         public void GoldenHumanoidsAreBlockedTooAndTamedGoldensAttackAndStopFleeing()
         {
             TestHost.ClearCreatures();

@@ -10,20 +10,13 @@ namespace EliteLevels.Mutations.Effects
     internal static class MutationGoldenFleeSetup
     {
         /// <summary>
-        /// Guards Apply so fields and speeds change only once per character until Clear.
+        /// Guards Apply so the flee fields change only once per character until Clear.
         /// </summary>
         private static readonly System.Collections.Generic.HashSet<Character> s_applied
             = new System.Collections.Generic.HashSet<Character>();
 
         private static readonly System.Collections.Generic.Dictionary<Character, (float fleeHealth, float fleeHurtGate)> s_originalFleeFields
             = new System.Collections.Generic.Dictionary<Character, (float, float)>();
-
-        /// <summary>
-        /// Keyed by prefab name. The first creature of a prefab seen here supplies the base speeds
-        /// for all later ones, so the bonus is applied to the base and never compounds.
-        /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, (float walk, float run, float swim)> s_originalSpeeds
-            = new System.Collections.Generic.Dictionary<string, (float, float, float)>();
 
         // High enough that flee activates at any health level
         private const float AlwaysFleeHealthThreshold = 2f;
@@ -33,6 +26,17 @@ namespace EliteLevels.Mutations.Effects
 
         internal static void Apply(Character c)
         {
+            // A percent bonus of 50 gives 1.5, so a run speed of 6 becomes 9.
+            float fleeSpeedBonus = 1f + (EliteLevels.Config.EliteLevelsConfig.GoldenFleeSpeedBonusPercent.Value / 100f);
+            // Runs on every call: the callers have just set this creature's speeds with
+            // EliteSpeedApplier, so the bonus multiplies those and never compounds.
+            if (!Mathf.Approximately(fleeSpeedBonus, 1f))
+            {
+                c.m_walkSpeed *= fleeSpeedBonus;
+                c.m_runSpeed *= fleeSpeedBonus;
+                c.m_swimSpeed *= fleeSpeedBonus;
+            }
+
             if (!s_applied.Add(c)) return;
 
             var monsterAI = c.GetComponent<MonsterAI>();
@@ -63,24 +67,6 @@ namespace EliteLevels.Mutations.Effects
                 if (EliteLevels.Config.EliteLevelsConfig.DebugLogging.Value)
                     Plugin.Log.LogInfo($"[EliteLevels:황금] {MutationActionLog.Label(c)} 도망 설정 적용 (AI={aiType}, 필드 변경 없음)");
             }
-
-            // A percent bonus of 50 gives 1.5, so a run speed of 6 becomes 9.
-            float fleeSpeedBonus = 1f + (EliteLevels.Config.EliteLevelsConfig.GoldenFleeSpeedBonusPercent.Value / 100f);
-            // A zero bonus leaves speeds untouched and records no base speeds.
-            if (Mathf.Approximately(fleeSpeedBonus, 1f)) return;
-
-            string prefab = Utils.GetPrefabName(c.gameObject);
-
-            if (!s_originalSpeeds.TryGetValue(prefab, out var original))
-            {
-                original = (c.m_walkSpeed, c.m_runSpeed, c.m_swimSpeed);
-                s_originalSpeeds[prefab] = original;
-            }
-
-            // Speeds are set from the stored base, not multiplied from the current value.
-            c.m_walkSpeed = original.walk * fleeSpeedBonus;
-            c.m_runSpeed = original.run * fleeSpeedBonus;
-            c.m_swimSpeed = original.swim * fleeSpeedBonus;
         }
 
         /// <summary>
@@ -106,8 +92,6 @@ namespace EliteLevels.Mutations.Effects
             // After Clear, Apply can run again for the same character.
             s_applied.Remove(c);
             s_originalFleeFields.Remove(c);
-            // s_originalSpeeds is intentionally not cleared here: it is a
-            // prefab-name-keyed cache of base speeds that lives for the whole session.
         }
     }
 }
