@@ -174,6 +174,10 @@ namespace EliteLevels.Display
             rect.pivot = new Vector2(0.5f, 0.5f);
 
             Image img = iconObj.GetComponent<Image>();
+            // 파괴된 체력바(GUI)의 항목은 새 항목을 넣을 때 함께 지웁니다.
+            foreach (GameObject dead in new List<GameObject>(s_iconCache.Keys))
+                if (dead == null)
+                    s_iconCache.Remove(dead);
             s_iconCache[gui] = img;
             return img;
         }
