@@ -7,7 +7,6 @@ using EliteLevels.Shared;
 namespace EliteLevels.Config
 {
     /// <summary>
-    /// [설계 문서 §5.6.4]
     /// 항목을 일일이 하드코딩하는 대신,
     /// BigMonsterGroups 레지스트리의 기본값(Defaults)을 순회하며
     /// 항목을 "동적으로" 바인딩합니다.

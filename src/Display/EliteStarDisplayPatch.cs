@@ -79,7 +79,7 @@ namespace EliteLevels.Display
                     if (gui == null || !gui.activeSelf)
                         continue;
 
-                    // [설계 문서 §5.8] TamedSetting Step 1: 큰 강화 전 길들인 동물의 별표 숨김
+                    // 대상이 아닌 몬스터에는 별표를 붙이지 않음
                     if (!EliteEligibility.IsEligible(character))
                         continue;
 
