@@ -53,7 +53,7 @@ namespace EliteLevels.Config
             // StarChancesByWorldLevel has exactly nine entries (world levels 0 to 8). The clamp
             // keeps any computed world level inside that array: a level of 11 reads table 8, and
             // -1 reads table 0.
-            int index = Mathf.Clamp(worldLevel, 0, 8);
+            int index = Mathf.Clamp(worldLevel, 0, Leveling.EliteWorldLevel.MaxWorldLevel);
             // The entry's current Value is read on every call, not a copy taken at bind time, so a
             // string edited while the game runs is what gets parsed next. The label uses the
             // clamped index, so it names the table actually used, not the level that was asked
@@ -262,12 +262,12 @@ namespace EliteLevels.Config
             // tier can only show once this is raised above the default 5.
             MaxStars = cfg.Bind(Sec2Level, "Max Stars", 5, new ConfigDescription(Shared.Lang.T("몬스터가 가질 수 있는 최대 별 수(전체 상한).", "Maximum number of stars a monster can have (global cap)."), new AcceptableValueRange<int>(0, 10)));
             WorldLevelMode = cfg.Bind(Sec2Level, "World Level Mode", Leveling.EliteWorldLevelMode.Distance, Shared.Lang.T("별 확률표를 고르는 기준(월드 레벨 0~8)을 무엇으로 정할지 — Fluid(바이옴 진행도)/BossesKilled(처치 보스 수)/Distance(월드 중심 거리)/Fixed(고정값).", "How to determine the world level (0-8) used to pick the star-chance table — Fluid (biome progress) / BossesKilled (bosses defeated) / Distance (from world center) / Fixed (constant)."));
-            FixedWorldLevel = cfg.Bind(Sec2Level, "Fixed World Level", 3, new ConfigDescription(Shared.Lang.T("(World Level Mode=Fixed일 때) 항상 사용할 월드 레벨.", "(When World Level Mode=Fixed) the world level always used."), new AcceptableValueRange<int>(0, 8)));
+            FixedWorldLevel = cfg.Bind(Sec2Level, "Fixed World Level", 3, new ConfigDescription(Shared.Lang.T("(World Level Mode=Fixed일 때) 항상 사용할 월드 레벨.", "(When World Level Mode=Fixed) the world level always used."), new AcceptableValueRange<int>(0, Leveling.EliteWorldLevel.MaxWorldLevel)));
 
             // Eight thresholds for world levels 1 to 8. Level 0 has no entry of its own; per the
             // setting text, a distance below the level 1 threshold stays at level 0. The
             // thresholds are independent values, and nothing here forces them to increase.
-            DistanceForWorldLevel = new ConfigEntry<float>[8];
+            DistanceForWorldLevel = new ConfigEntry<float>[Leveling.EliteWorldLevel.MaxWorldLevel];
             for (int i = 0; i < DistanceForWorldLevel.Length; i++)
             {
                 int level = i + 1;
@@ -279,8 +279,8 @@ namespace EliteLevels.Config
 
             // Nine entries, because world level 0 also has its own table. That is one more than
             // DistanceForWorldLevel.
-            StarChancesByWorldLevel = new ConfigEntry<string>[9];
-            for (int i = 0; i <= 8; i++)
+            StarChancesByWorldLevel = new ConfigEntry<string>[Leveling.EliteWorldLevel.MaxWorldLevel + 1];
+            for (int i = 0; i <= Leveling.EliteWorldLevel.MaxWorldLevel; i++)
             {
                 // DefaultStarChances currently has nine rows, one per level. If it ever held
                 // fewer, the higher levels would reuse its last row as their default instead of
