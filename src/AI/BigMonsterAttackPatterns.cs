@@ -231,12 +231,11 @@ namespace EliteLevels.AI
             // multiplier from dividing by zero.
             float expireIn = dur > 0f ? dur / Mathf.Max(0.01f, mult) : -1f;
 
-            State state = new State
+            s_states[c] = new State
             {
                 Mult = mult,
                 ExpireTime = expireIn > 0f ? Time.time + expireIn : -1f
             };
-            s_states[c] = state;
             EliteAnimatorSpeedCombiner.SetFastAttack(c, mult);
 
             if (EliteLevelsConfig.DebugLogging.Value && ShouldLogPattern(c))

@@ -222,9 +222,8 @@ namespace EliteLevels.Display
             iconRect.sizeDelta = new Vector2(iconSize, iconSize);
 
             // 이름 텍스트의 로컬 좌표를 월드 좌표로 변환해 transform.position에 직접 넘깁니다.
-            Vector3 worldPos = nameText.transform.TransformPoint(new Vector3(localX, localY, 0f));
-            // RectTransform.position is in world space, hence the TransformPoint above.
-            iconRect.position = worldPos;
+            // RectTransform.position is in world space, hence the TransformPoint.
+            iconRect.position = nameText.transform.TransformPoint(new Vector3(localX, localY, 0f));
         }
 
         private static Color GetCategoryColor(MutationCategory category)

@@ -25,8 +25,8 @@ namespace EliteLevels.Mutations
             if (!c.IsOwner()) return;
 
             var m = MutationEligibility.IsEligible(c, stars)
-                ? (EliteLevels.Mutations.MutationType)MutationDecider.Roll(stars)
-                : (EliteLevels.Mutations.MutationType)MutationType.None;
+                ? MutationDecider.Roll(stars)
+                : MutationType.None;
 
             // None is stored too, so an ineligible or unlucky creature is not rolled again later.
             EliteZdo.SetMutation(zdo, (int)m);

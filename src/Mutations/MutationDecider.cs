@@ -20,8 +20,7 @@ namespace EliteLevels.Mutations
         {
             if (Config.GoldenEnabled.Value)
             {
-                float goldenChance = Config.GoldenChance.Value;
-                if (UnityEngine.Random.Range(0f, 100f) < goldenChance)
+                if (UnityEngine.Random.Range(0f, 100f) < Config.GoldenChance.Value)
                     return MutationType.Golden;
             }
 

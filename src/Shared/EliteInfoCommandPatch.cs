@@ -99,9 +99,9 @@ internal static class EliteInfoCommandPatch
                     Plugin.Log.LogInfo(line);
                 }
                 // 변이 확률은 현재 바이옴 범위의 최소 별 값(최소 1)으로 대표 계산.
-                Heightmap.Biome currentBiome = (Heightmap.Biome)(WorldGenerator.instance != null
-                    ? (int)WorldGenerator.instance.GetBiome(position)
-                    : (int)Heightmap.Biome.Meadows);
+                Heightmap.Biome currentBiome = WorldGenerator.instance != null
+                    ? WorldGenerator.instance.GetBiome(position)
+                    : Heightmap.Biome.Meadows;
                 // Only the minimum of the current biome's range is used, to pick the
                 // representative star count.
                 var (currentMinStars, _) = EliteLevelsConfig.GetBiomeRange(currentBiome);
