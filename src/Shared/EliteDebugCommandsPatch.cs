@@ -55,17 +55,17 @@ internal static class EliteDebugCommandsPatch
         new Terminal.ConsoleCommand(
             "elitelevels_mutation",
             "elitelevels_mutation — 가장 가까운 몬스터의 별/변이를 출력.",
-            _ =>
+            args =>
             {
                 var player = Player.m_localPlayer;
-                if (!player) { _.Context.AddString("[elitelevels_mutation] 플레이어를 찾을 수 없음."); return; }
+                if (!player) { args.Context.AddString("[elitelevels_mutation] 플레이어를 찾을 수 없음."); return; }
                 // This picks the nearest non-player by straight-line distance among loaded
                 // characters. With no such character it is null and the command stops.
                 var c = Character.GetAllCharacters()
                     .Where(c => c != null && !c.IsPlayer())
                     .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position))
                     .FirstOrDefault();
-                if (c == null) { _.Context.AddString("[elitelevels_mutation] 주변에 몬스터가 없음."); return; }
+                if (c == null) { args.Context.AddString("[elitelevels_mutation] 주변에 몬스터가 없음."); return; }
 
                 // Stars are level minus one, so a level-3 creature reports 2 stars. The spawn
                 // command sets the level to stars + 1 to keep this in step.
@@ -74,7 +74,7 @@ internal static class EliteDebugCommandsPatch
                 var distance = Vector3.Distance(c.transform.position, player.transform.position);
                 var line = $"[EliteLevels] 대상={Utils.GetPrefabName(c.gameObject)} 거리={distance:F1}m " +
                            $"별={stars} 변이={MutationHelper.GetDisplayName(mutation)}";
-                _.Context.AddString(line);
+                args.Context.AddString(line);
                 Plugin.Log.LogInfo(line);
 
                 // 스탯 배율 — 이름표만으로는 '실제로 센지' 체감이 안 되므로
@@ -88,7 +88,7 @@ internal static class EliteDebugCommandsPatch
                 var starDmg = 1f + stars * (EliteLevelsConfig.DamagePerStarPercent.Value / 100f);
                 var statLine = $"[EliteLevels] 기본체력배율={baseHp:F2}x 기본데미지배율={baseDmg:F2}x " +
                                $"최종체력배율={baseHp * starHp:F2}x 최종데미지배율={baseDmg * starDmg:F2}x";
-                _.Context.AddString(statLine);
+                args.Context.AddString(statLine);
                 Plugin.Log.LogInfo(statLine);
 
                 // 이동/공격 배율 — EliteSpeedApplier/EliteAttackFrequencyApplier의
@@ -103,7 +103,7 @@ internal static class EliteDebugCommandsPatch
                                 : "없음";
                 var speedLine = $"[EliteLevels] 이동속도배율=+{movePercent:F1}% 공격빈도배율=+{attackPercent:F1}% " +
                                 $"공격패턴그룹={groupText}";
-                _.Context.AddString(speedLine);
+                args.Context.AddString(speedLine);
                 Plugin.Log.LogInfo(speedLine);
             },
             isCheat: false);
@@ -114,28 +114,28 @@ internal static class EliteDebugCommandsPatch
         new Terminal.ConsoleCommand(
             "elitelevels_spawn",
             "elitelevels_spawn [프리팹] [별] [변이] — 지정한 별/변이를 가진 몬스터를 앞에 소환(테스트용).",
-            _ =>
+            args =>
             {
                 var player = Player.m_localPlayer;
-                if (!player) { _.Context.AddString("[elitelevels_spawn] 플레이어를 찾을 수 없음."); return; }
-                if (_.Args.Length < 2)
+                if (!player) { args.Context.AddString("[elitelevels_spawn] 플레이어를 찾을 수 없음."); return; }
+                if (args.Args.Length < 2)
                 {
-                    _.Context.AddString("[elitelevels_spawn] 사용법: elitelevels_spawn <프리팹> [별] [변이]");
+                    args.Context.AddString("[elitelevels_spawn] 사용법: elitelevels_spawn <프리팹> [별] [변이]");
                     return;
                 }
 
-                string prefabName = _.Args[1];
+                string prefabName = args.Args[1];
                 int stars = 1;
                 // A missing or non-numeric star argument keeps the default of 1. A negative value
                 // is clamped to 0.
-                if (_.Args.Length >= 3 && int.TryParse(_.Args[2], out var parsedStars))
+                if (args.Args.Length >= 3 && int.TryParse(args.Args[2], out var parsedStars))
                     stars = Mathf.Max(0, parsedStars);
                 MutationType mutation = MutationType.None;
                 // With no mutation argument the spawn uses None. An unknown name aborts before
                 // anything is spawned.
-                if (_.Args.Length >= 4 && !MutationHelper.TryParseName(_.Args[3], out mutation))
+                if (args.Args.Length >= 4 && !MutationHelper.TryParseName(args.Args[3], out mutation))
                 {
-                    _.Context.AddString($"[elitelevels_spawn] 알 수 없는 변이 이름: '{_.Args[3]}'");
+                    args.Context.AddString($"[elitelevels_spawn] 알 수 없는 변이 이름: '{args.Args[3]}'");
                     return;
                 }
 
@@ -143,7 +143,7 @@ internal static class EliteDebugCommandsPatch
                 var prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefabName) : null;
                 if (prefab == null)
                 {
-                    _.Context.AddString($"[elitelevels_spawn] 프리팹을 찾을 수 없음: '{prefabName}'");
+                    args.Context.AddString($"[elitelevels_spawn] 프리팹을 찾을 수 없음: '{prefabName}'");
                     return;
                 }
 
@@ -156,7 +156,7 @@ internal static class EliteDebugCommandsPatch
                 // the world without stars or mutation.
                 if (character == null || nview == null || !nview.IsValid())
                 {
-                    _.Context.AddString($"[elitelevels_spawn] '{prefabName}'은(는) Character/ZNetView가 없어 별·변이를 적용할 수 없음(소환만 됨).");
+                    args.Context.AddString($"[elitelevels_spawn] '{prefabName}'은(는) Character/ZNetView가 없어 별·변이를 적용할 수 없음(소환만 됨).");
                     return;
                 }
 
@@ -171,7 +171,7 @@ internal static class EliteDebugCommandsPatch
                 character.SetLevel(stars + 1);
 
                 var line = $"[EliteLevels] 소환 완료 — {prefabName}, 별={stars}, 변이={MutationHelper.GetDisplayName(mutation)}";
-                _.Context.AddString(line);
+                args.Context.AddString(line);
                 Plugin.Log.LogInfo(line);
             },
             isCheat: true);
@@ -188,23 +188,23 @@ internal static class EliteDebugCommandsPatch
         new Terminal.ConsoleCommand(
             "elitelevels_attacks",
             "elitelevels_attacks [프리팹] — 공격 아이템/애니메이션/대기시간/사거리와 매칭된 설정 그룹을 출력.",
-            _ =>
+            args =>
             {
                 var player = Player.m_localPlayer;
-                if (!player) { _.Context.AddString("[elitelevels_attacks] 플레이어를 찾을 수 없음."); return; }
+                if (!player) { args.Context.AddString("[elitelevels_attacks] 플레이어를 찾을 수 없음."); return; }
 
                 Character target;
                 Humanoid humanoid;
                 // With an argument, the components come from the prefab asset, not from a live
                 // instance in the world.
-                if (_.Args.Length >= 2)
+                if (args.Args.Length >= 2)
                 {
                     // 인자로 프리팹·그룹명을 지정하면 그 몬스터의 설정만 출력.
-                    var prefabInput = ResolvePrefabName(_.Args[1]);
+                    var prefabInput = ResolvePrefabName(args.Args[1]);
                     var prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefabInput) : null;
                     if (prefab == null)
                     {
-                        _.Context.AddString($"[elitelevels_attacks] 프리팹을 찾을 수 없음: '{_.Args[1]}' (해석된 이름: '{prefabInput}')");
+                        args.Context.AddString($"[elitelevels_attacks] 프리팹을 찾을 수 없음: '{args.Args[1]}' (해석된 이름: '{prefabInput}')");
                         return;
                     }
                     target = prefab.GetComponent<Character>();
@@ -223,14 +223,14 @@ internal static class EliteDebugCommandsPatch
 
                 if (target == null || humanoid == null)
                 {
-                    _.Context.AddString("[elitelevels_attacks] 대상(또는 Humanoid 컴포넌트)을 찾을 수 없음.");
+                    args.Context.AddString("[elitelevels_attacks] 대상(또는 Humanoid 컴포넌트)을 찾을 수 없음.");
                     return;
                 }
 
                 var prefabName = Utils.GetPrefabName(target.gameObject);
                 var bigGroup = AI.BigMonsterGroups.FindGroupFor(target);
                 var smallGroup = AI.SmallMonsterGroups.FindGroupFor(target);
-                _.Context.AddString($"[elitelevels_attacks] 대상={prefabName} " +
+                args.Context.AddString($"[elitelevels_attacks] 대상={prefabName} " +
                                     $"그룹={(bigGroup != null ? "대형/" + bigGroup.Group : smallGroup != null ? "소형/" + smallGroup.Group : "없음")}");
 
                 var candidates = new System.Collections.Generic.List<ItemDrop.ItemData>();
@@ -265,7 +265,7 @@ internal static class EliteDebugCommandsPatch
                                $"타입={attack.m_attackType} 간격={item.m_shared.m_aiAttackInterval:0.##}s " +
                                $"사거리={item.m_shared.m_aiAttackRange:0.##}/{item.m_shared.m_aiAttackRangeMin:0.##} " +
                                $"매칭={matched}";
-                    _.Context.AddString(line);
+                    args.Context.AddString(line);
                     Plugin.Log.LogInfo($"[EliteLevels:attacks] {line}");
                 }
             },
