@@ -82,7 +82,7 @@ namespace EliteLevels.AI
                 if (!aimAtTarget)
                 {
                     velocity = velocity * speedMultiplier;
-                    LogOnce(owner, prefabName, velocityBefore, velocity, gravityBefore, __instance.m_gravity, null, null);
+                    LogThrottled(owner, prefabName, velocityBefore, velocity, gravityBefore, __instance.m_gravity, null, null);
                     return;
                 }
 
@@ -149,7 +149,7 @@ namespace EliteLevels.AI
 
                 velocity = newVelocity;
 
-                LogOnce(owner, prefabName, velocityBefore, velocity, gravityBefore, gravity, horizontalDist, heightDiff);
+                LogThrottled(owner, prefabName, velocityBefore, velocity, gravityBefore, gravity, horizontalDist, heightDiff);
             }
             catch (Exception ex)
             {
@@ -185,10 +185,10 @@ namespace EliteLevels.AI
         }
 
         /// <summary>
-        /// Despite the name, this logs at most once every 3 seconds per prefab name. All owners of
-        /// the same prefab share one timestamp.
+        /// Logs at most once every 3 seconds per prefab name. All owners of the same prefab share
+        /// one timestamp.
         /// </summary>
-        private static void LogOnce(Character owner, string prefabName, Vector3 before, Vector3 after, float gravityBefore, float gravityAfter, float? horizontalDist, float? heightDiff)
+        private static void LogThrottled(Character owner, string prefabName, Vector3 before, Vector3 after, float gravityBefore, float gravityAfter, float? horizontalDist, float? heightDiff)
         {
             if (!EliteLevelsConfig.DebugLogging.Value) return;
 
