@@ -203,19 +203,19 @@ namespace EliteLevels.AI
 
                     // A new wait is rolled only when the attack animation changes. Repeating the
                     // same attack reuses the stored roll.
-                    bool shouldRandom = !s_lastAttackName.TryGetValue(c, out string prev) || prev != attackName;
+                    bool shouldReroll = !s_lastAttackName.TryGetValue(c, out string prev) || prev != attackName;
 
-                    if (shouldRandom)
+                    if (shouldReroll)
                     {
                         s_lastAttackName[c] = attackName;
 
                         // Min and max may be given in either order. Equal bounds skip the random
                         // roll.
-                        float process = Mathf.Approximately(min, max) ? min : UnityEngine.Random.Range(Mathf.Min(min, max), Mathf.Max(min, max));
+                        float newInterval = Mathf.Approximately(min, max) ? min : UnityEngine.Random.Range(Mathf.Min(min, max), Mathf.Max(min, max));
 
-                        process *= EliteLevelsConfig.SmallAttackIntervalMultiplier.Value;
+                        newInterval *= EliteLevelsConfig.SmallAttackIntervalMultiplier.Value;
 
-                        s_lastRolledInterval[c] = process;
+                        s_lastRolledInterval[c] = newInterval;
                     }
 
                     float lastValue = s_lastRolledInterval.TryGetValue(c, out float rolled) ? rolled : min;
@@ -226,19 +226,19 @@ namespace EliteLevels.AI
                         freqFactor = EliteAttackFrequencyApplier.ComputePercent(stars) / 100f;
 
                     // Stars shorten the wait. At 50%, a 4 s wait becomes 4 / 1.5 ≈ 2.67 s.
-                    float multiplied = freqFactor > 0f ? lastValue / (1f + freqFactor) : lastValue;
+                    float finalInterval = freqFactor > 0f ? lastValue / (1f + freqFactor) : lastValue;
 
                     // The elapsed time since m_lastAttackTime reaches m_aiAttackInterval after
-                    // exactly `multiplied` seconds. For example, with an interval of 2 and a wait
+                    // exactly `finalInterval` seconds. For example, with an interval of 2 and a wait
                     // of 3, it becomes now + 1. A wait of 0 makes the next attack ready
                     // immediately.
-                    weapon.m_lastAttackTime = Time.time - weapon.m_shared.m_aiAttackInterval + multiplied;
+                    weapon.m_lastAttackTime = Time.time - weapon.m_shared.m_aiAttackInterval + finalInterval;
 
                     AttackIntervalCoordinator.MarkHandled(c);
 
-                    if (EliteLevelsConfig.DebugLogging.Value && shouldRandom && MutationActionLog.TryMarkOnce(c, "SmallAIIntervalApplied"))
+                    if (EliteLevelsConfig.DebugLogging.Value && shouldReroll && MutationActionLog.TryMarkOnce(c, "SmallAIIntervalApplied"))
                     {
-                        Plugin.Log.LogInfo($"[EliteLevels:소형AI] {MutationActionLog.Label(c)} 공격 '{attackName}' 다음 대기시간={multiplied:0.##}s(별 보정 포함)");
+                        Plugin.Log.LogInfo($"[EliteLevels:소형AI] {MutationActionLog.Label(c)} 공격 '{attackName}' 다음 대기시간={finalInterval:0.##}s(별 보정 포함)");
                     }
                 }
                 catch (Exception ex)

@@ -16,22 +16,22 @@ namespace EliteLevels.Config
             // SmallMonsterGroups.Defaults. Inserting or reordering groups there renames later
             // sections, so values already saved under the old names no longer apply.
             int number = 20;
-            foreach (SmallGroupDefault defaults in SmallMonsterGroups.Defaults)
+            foreach (SmallGroupDefault def in SmallMonsterGroups.Defaults)
             {
-                string section = $"8-{number}. 소형 {defaults.Label}";
+                string section = $"8-{number}. 소형 {def.Label}";
                 number++;
 
-                SmallGroupRuntime runtime = new SmallGroupRuntime { Group = defaults.Group };
+                SmallGroupRuntime runtime = new SmallGroupRuntime { Group = def.Group };
 
                 runtime.Enabled = cfg.Bind(section, "Enabled", true,
-                    Lang.T(defaults.Label + " AI 변경 전체 켜기/끄기.",
-                           "Master on/off switch for " + defaults.Label + " AI changes."));
-                runtime.Prefabs = cfg.Bind(section, "Prefabs", defaults.DefaultPrefabs,
+                    Lang.T(def.Label + " AI 변경 전체 켜기/끄기.",
+                           "Master on/off switch for " + def.Label + " AI changes."));
+                runtime.Prefabs = cfg.Bind(section, "Prefabs", def.DefaultPrefabs,
                     Lang.T("대상 프리팹 이름(쉼표 구분).", "Comma-separated target prefab names."));
 
                 // Defaults to the group's own choice. When off, the three Circle values below are
                 // still bound but are meant to be ignored.
-                runtime.OverrideCircling = cfg.Bind(section, "Override Circling", defaults.OverrideCirclingDefault,
+                runtime.OverrideCircling = cfg.Bind(section, "Override Circling", def.OverrideCirclingDefault,
                     Lang.T("켜면 아래 Circle Distance/Duration/Interval 값으로 바닐라 돌기 설정을 덮어씀. 끄면 이 모드가 " +
                            "돌기 관련 필드(m_circleTargetDistance/Duration/Interval, m_circulateWhileCharging류)를 전혀 " +
                            "건드리지 않고 바닐라 원래 동작을 그대로 유지(예: 멧돼지의 '멀어졌다가 다시 돌진'은 바닐라 돌기 값에 의존).",
@@ -53,13 +53,13 @@ namespace EliteLevels.Config
                 // Only groups with HasAttackInterval get these two entries. For every other group,
                 // AttackIntervalMin/Max are not assigned here, so code reading them must handle
                 // that.
-                if (defaults.HasAttackInterval)
+                if (def.HasAttackInterval)
                 {
                     // 공격 종류가 바뀔 때마다 다음 대기시간을 Min~Max 안에서 새로 정하는 방식.
-                    runtime.AttackIntervalMin = cfg.Bind(section, "Attack Interval Min", defaults.IntervalMin,
+                    runtime.AttackIntervalMin = cfg.Bind(section, "Attack Interval Min", def.IntervalMin,
                         Lang.T("공격 종류가 바뀔 때마다 새로 정하는 다음 대기시간(초)의 최솟값. Min=Max=0이면 바닐라 그대로.",
                                "Minimum wait time (seconds), re-rolled only when the attack type changes. Min=Max=0 keeps vanilla behavior."));
-                    runtime.AttackIntervalMax = cfg.Bind(section, "Attack Interval Max", defaults.IntervalMax,
+                    runtime.AttackIntervalMax = cfg.Bind(section, "Attack Interval Max", def.IntervalMax,
                         Lang.T("다음 대기시간(초)의 최댓값.", "Maximum wait time (seconds)."));
                 }
 
